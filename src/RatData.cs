@@ -13,17 +13,14 @@ public class RatData : OnlineEntity.EntityData
 
     private class State : EntityDataState
     {
-        /// <summary>
-        /// Carries outOfSSAI despite its name; true means outside the chamber.
-        /// </summary>
         [OnlineField]
-        public bool inSSAI;
+        public bool outOfSSAI;
 
         public State() { }
 
         public State(RatData ratData)
         {
-            inSSAI = ratData.outOfSSAI;
+            outOfSSAI = ratData.outOfSSAI;
         }
 
         public override System.Type GetDataType() => typeof(RatData);
@@ -31,7 +28,7 @@ public class RatData : OnlineEntity.EntityData
         public override void ReadTo(OnlineEntity.EntityData entityData, OnlineEntity onlineEntity)
         {
             RatData ratData = (RatData)entityData;
-            ratData.outOfSSAI = inSSAI;
+            ratData.outOfSSAI = outOfSSAI;
         }
     }
 }
