@@ -59,8 +59,7 @@ public class FenvilinRATMain : BaseUnityPlugin
         orig(self, cam);
         if (OnlineManager.lobby != null && OnlineManager.lobby.gameMode is RatGameMode rgm)
         {
-            RatUI test = new RatUI(self, self.fContainers[0], rgm);
-            self.AddPart(test);
+            self.AddPart(new RatUI(self, self.fContainers[0], rgm));
         }
     }
 

@@ -41,7 +41,7 @@ public class RatGameMode : StoryGameMode
                     // The outgoing queue is checked so a request still waiting for delivery is not
                     // sent again every tick.
                     bool pending = false;
-                    foreach (var item in RainMeadow.OnlineManager.lobby.owner.OutgoingEvents)
+                    foreach (var item in OnlineManager.lobby.owner.OutgoingEvents)
                     {
                         if (item is RPCEvent rpc && rpc.IsIdentical(FenvilinRATMain.AddRat, lobby.playerAvatars[i].Key))
                         {

@@ -39,7 +39,7 @@ namespace Test_Meadow_Gamemode
             {
                 RatLobbyData lobbyData = (RatLobbyData)data;
                 // Ids with no matching player, for example someone who has left, are dropped.
-                lobbyData.rats = rats.list.Select(i => OnlineManager.lobby.PlayerFromId(i)).Where(p => p != (OnlinePlayer)null).ToList();
+                lobbyData.rats = rats.list.Select(i => OnlineManager.lobby.PlayerFromId(i)).Where(p => p != null).ToList();
                 lobbyData.Lobotomy = Lobotomy;
                 lobbyData.containmentBreach = containmentBreach;
             }

@@ -34,7 +34,7 @@ public class RatUI : HudPart
             BreachAlarm.isVisible = true;
             // Redness and alpha follow a triangle wave over 80 frames; at cycle 0 the alpha is 1,
             // at cycle 40 red is 0 and alpha is 0.25.
-            BreachAlarm.color = (new Color(Mathf.Abs((cycle % 80) - 40f) / 40f, 0f, 0f, 0.25f + Mathf.Abs((cycle % 80) - 40f) / 40f * 0.75f));
+            BreachAlarm.color = new Color(Mathf.Abs((cycle % 80) - 40f) / 40f, 0f, 0f, 0.25f + Mathf.Abs((cycle % 80) - 40f) / 40f * 0.75f);
             // The singular wording is used for exactly one breach, and the count is written out
             // for two or more.
             if (rgm.data.containmentBreach == 1)
